@@ -1,0 +1,233 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Shapes;
+using System.Windows.Threading;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+/*include emgucv libraries*/
+using Emgu.CV.Cvb;
+using Emgu.CV.VideoSurveillance;
+using System.Drawing;
+
+namespace SpeedEstim
+{
+    using Emgu.CV;
+    using Emgu.CV.CvEnum;
+    using Emgu.CV.Structure;
+
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {        
+        [DllImport("gdi32")]
+        private static extern int DeleteObject(IntPtr o);
+
+        private VideoCapture _cameraCapture;
+        private BackgroundSubtractor _fgDetector;
+        private CvBlobDetector _blobDetector;
+        private CvTracks _tracker;
+
+        System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
+/// <summary>
+/// Initialize variables; needed to get velocity from pixels
+/// </summary>
+        string templatepath;
+        int SetDistance = 1;
+        int SetTime = 1;
+        int[] x = new int[100];
+        int[] y = new int[100];
+        int[] xLast = new int[100];
+        int[] yLast = new int[100];
+        double[] speed = new double[100];
+        double[] Distancess = new double[100];
+        int LastId = 0;
+        int lassttemp;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            _fgDetector = new Emgu.CV.VideoSurveillance.BackgroundSubtractorMOG2(500, 16, true); /*parameters for detection*/
+            _blobDetector = new CvBlobDetector();
+            _tracker = new CvTracks();
+        }
+
+        private void timer_Tick(object sender, EventArgs e)
+        {
+            try
+            {
+                label1.Content = "Blobs with Area Less than " + (int)trackbar1.Value + " are filtered";
+                Label11.Content = "";
+
+                // Every frame is resized to 320x240, so pixel distances and the /240 in the speed
+                // formula refer to this size whatever the source resolution.
+                var frame = _cameraCapture.QueryFrame().ToImage<Bgr, byte>().Resize(320, 240, Inter.Cubic).Mat;
+
+                Mat smooth = new Mat();
+                CvInvoke.GaussianBlur(frame, smooth, new System.Drawing.Size(3, 3), 1);
+
+                Mat forgroundMask = new Mat();
+                _fgDetector.Apply(smooth, forgroundMask, -1);
+
+
+                CvBlobs blobs = new CvBlobs();
+                _blobDetector.Detect(forgroundMask.ToImage<Gray, byte>(), blobs);
+                // Blobs smaller than the slider value (0 to 1000, default 100) are dropped before
+                // tracking.
+                blobs.FilterByArea((int)trackbar1.Value, int.MaxValue);
+
+                // This is the frame width (320) again, not an average of width and height; the
+                // tracker's distance threshold becomes 0.01*320 = 3.2 px.
+                float scale = (frame.Width + frame.Width) / 2.0f;
+                _tracker.Update(blobs, 0.01 * scale, 5, 5);
+
+                // Speed from the centroid displacement between frames:
+                // distance = centroid - last centroid (in pixels of the 320x240 frame),
+                // scaled by the set distance and divided by the set time
+                textbox.Clear();
+                textbox.Text = "Car ID \t Speed" + Environment.NewLine;
+
+                foreach (var pair in _tracker)
+                {
+                    CvTrack b = pair.Value;
+                    // The arrays hold 100 entries, so a track Id of 100 or more throws here; the
+                    // catch block then stops the timer and disposes the capture.
+                    x[(int)b.Id] = (int)b.Centroid.X;
+                    y[(int)b.Id] = (int)b.Centroid.Y;
+
+                    // A track whose Id is above the previous frame's highest Id is taken as new;
+                    // its last position is set to the current one so its first speed is zero
+                    // instead of a jump from (0,0).
+                    if (b.Id>LastId)
+                    {
+                        xLast[(int)b.Id] = x[(int)b.Id];
+                        yLast[(int)b.Id] = y[(int)b.Id];
+                    }
+
+                    Distancess[(int)b.Id] = Math.Sqrt((Math.Pow(x[(int)b.Id] - xLast[(int)b.Id], 2)) + (Math.Pow(y[(int)b.Id] - yLast[(int)b.Id], 2)));
+                    // Worked example: SetDistance 10 and SetTime 100 with a 24 px step give
+                    // 3.6*(1000*(10*24/240))/100 = 36 km/h. Pixels are divided by 240, the frame
+                    // height, so a move of 240 px counts as SetDistance units.
+                    speed[(int)b.Id] = 3.60 * ((1000.00*((SetDistance)*Distancess[(int)b.Id]/240.00)) / SetTime);
+
+                    xLast[(int)b.Id] = x[(int)b.Id];
+                    yLast[(int)b.Id] = y[(int)b.Id];
+
+                    textbox.Text += "Car " + b.Id + "\t" + Math.Round(speed[(int)b.Id],0) + " Km/h" + Environment.NewLine;
+
+                    if (RectangleCheckBox.IsChecked == true)
+                        CvInvoke.Rectangle(frame, b.BoundingBox, new MCvScalar(255.0, 255.0, 255.0), 2, LineType.EightConnected);
+
+                    if (SpeedCheckBox.IsChecked == true)
+                    { 
+                        CvInvoke.PutText(frame, "ID:" + b.Id.ToString(), new System.Drawing.Point((int)Math.Round(b.Centroid.X), (int)Math.Round(b.Centroid.Y)), FontFace.HersheyPlain, 1.0, new MCvScalar(255.0, 255.0, 255.0));
+                        CvInvoke.PutText(frame,"V: " + Math.Round(speed[(int)b.Id], 0).ToString(), new System.Drawing.Point((int)Math.Round(b.Centroid.X), (int)Math.Round(b.Centroid.Y)+15), FontFace.HersheyPlain, 1.0, new MCvScalar(122.0, 122.0, 255.0));
+                    }
+                    // Keeps the Id of the last track enumerated; LastId then holds that value for
+                    // the next frame's new-track test, which relies on tracks being enumerated in
+                    // rising Id order.
+                    lassttemp = (int)b.Id;
+                }
+
+                LastId = lassttemp;
+                pictureBox1.Source = ToBitmapSource(frame);
+            }
+            catch
+            {
+                // Any exception in a tick, including a bad input or the end of a video file where
+                // QueryFrame yields null, stops playback here.
+                Label11.Content = "Error :Change the camera index,Time or distance";
+                timer.Stop();
+                _cameraCapture.Dispose();
+            }
+        }
+
+        public static BitmapSource ToBitmapSource(IImage image)
+        {
+            using (System.Drawing.Bitmap source = image.Bitmap)
+            {
+                IntPtr ptr = source.GetHbitmap(); //obtain the Hbitmap
+
+                BitmapSource bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                    ptr,
+                    IntPtr.Zero,
+                    Int32Rect.Empty,
+                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+
+                // GetHbitmap creates a GDI handle the caller must free; without this each frame
+                // leaks one.
+                DeleteObject(ptr); //release the HBitmap
+                return bs;
+            }
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog templateFile = new OpenFileDialog();
+
+            if (templateFile.ShowDialog(this) == true)
+            {
+
+                templatepath = templateFile.InitialDirectory + templateFile.FileName;
+                // int.Parse throws on non-numeric text, and a zero time divides by zero in the
+                // speed formula.
+                SetDistance=int.Parse(dstanceTextbox.Text);
+                SetTime = int.Parse(TimeTextbox.Text);
+
+                timer.Stop();
+
+                try
+                {
+                    // The capture is null on first use, so a throw here is swallowed.
+                    _cameraCapture.Dispose();
+
+                }
+                catch
+                { }
+
+                // SetTime doubles as the tick interval in milliseconds, so the time used in the
+                // speed formula matches the assumed time between frames.
+                timer.Interval = TimeSpan.FromMilliseconds(SetTime);
+                // Removing before adding keeps exactly one handler attached however many times a
+                // source is opened.
+                timer.Tick -= new EventHandler(timer_Tick);
+                timer.Tick += new EventHandler(timer_Tick);
+
+                _cameraCapture = new VideoCapture(templatepath);
+                timer.Start();
+            }
+
+        }
+
+        private void StartCameraBTN_Click(object sender, RoutedEventArgs e)
+        {
+            SetDistance=int.Parse(dstanceTextbox.Text);
+            SetTime = int.Parse(TimeTextbox.Text);
+
+            timer.Stop();
+
+            try
+            {
+                _cameraCapture.Dispose();
+                
+            }
+            catch
+            { }
+
+            
+            timer.Interval = TimeSpan.FromMilliseconds(SetTime);
+            timer.Tick -= new EventHandler(timer_Tick);
+            timer.Tick += new EventHandler(timer_Tick);
+
+            _cameraCapture = new VideoCapture(Int32.Parse(CamIndexTextbox.Text));
+            timer.Start();
+        }
+
+    }
+}
