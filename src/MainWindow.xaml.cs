@@ -82,9 +82,7 @@ namespace SpeedEstim
                 // tracking.
                 blobs.FilterByArea((int)trackbar1.Value, int.MaxValue);
 
-                // This is the frame width (320) again, not an average of width and height; the
-                // tracker's distance threshold becomes 0.01*320 = 3.2 px.
-                float scale = (frame.Width + frame.Width) / 2.0f;
+                float scale = (frame.Width + frame.Height) / 2.0f;
                 _tracker.Update(blobs, 0.01 * scale, 5, 5);
 
                 // Speed from the centroid displacement between frames:
@@ -96,30 +94,31 @@ namespace SpeedEstim
                 foreach (var pair in _tracker)
                 {
                     CvTrack b = pair.Value;
-                    // The arrays hold 100 entries, so a track Id of 100 or more throws here; the
-                    // catch block then stops the timer and disposes the capture.
-                    x[(int)b.Id] = (int)b.Centroid.X;
-                    y[(int)b.Id] = (int)b.Centroid.Y;
+                    // The arrays hold 100 entries and are indexed by the Id modulo their length, so
+                    // an Id of 100 or more takes the slot of a track long gone.
+                    int i = (int)(b.Id % x.Length);
+                    x[i] = (int)b.Centroid.X;
+                    y[i] = (int)b.Centroid.Y;
 
                     // A track whose Id is above the previous frame's highest Id is taken as new;
                     // its last position is set to the current one so its first speed is zero
                     // instead of a jump from (0,0).
                     if (b.Id>LastId)
                     {
-                        xLast[(int)b.Id] = x[(int)b.Id];
-                        yLast[(int)b.Id] = y[(int)b.Id];
+                        xLast[i] = x[i];
+                        yLast[i] = y[i];
                     }
 
-                    Distancess[(int)b.Id] = Math.Sqrt((Math.Pow(x[(int)b.Id] - xLast[(int)b.Id], 2)) + (Math.Pow(y[(int)b.Id] - yLast[(int)b.Id], 2)));
+                    Distancess[i] = Math.Sqrt((Math.Pow(x[i] - xLast[i], 2)) + (Math.Pow(y[i] - yLast[i], 2)));
                     // Worked example: SetDistance 10 and SetTime 100 with a 24 px step give
                     // 3.6*(1000*(10*24/240))/100 = 36 km/h. Pixels are divided by 240, the frame
                     // height, so a move of 240 px counts as SetDistance units.
-                    speed[(int)b.Id] = 3.60 * ((1000.00*((SetDistance)*Distancess[(int)b.Id]/240.00)) / SetTime);
+                    speed[i] = 3.60 * ((1000.00*((SetDistance)*Distancess[i]/240.00)) / SetTime);
 
-                    xLast[(int)b.Id] = x[(int)b.Id];
-                    yLast[(int)b.Id] = y[(int)b.Id];
+                    xLast[i] = x[i];
+                    yLast[i] = y[i];
 
-                    textbox.Text += "Car " + b.Id + "\t" + Math.Round(speed[(int)b.Id],0) + " Km/h" + Environment.NewLine;
+                    textbox.Text += "Car " + b.Id + "\t" + Math.Round(speed[i],0) + " Km/h" + Environment.NewLine;
 
                     if (RectangleCheckBox.IsChecked == true)
                         CvInvoke.Rectangle(frame, b.BoundingBox, new MCvScalar(255.0, 255.0, 255.0), 2, LineType.EightConnected);
@@ -127,7 +126,7 @@ namespace SpeedEstim
                     if (SpeedCheckBox.IsChecked == true)
                     { 
                         CvInvoke.PutText(frame, "ID:" + b.Id.ToString(), new System.Drawing.Point((int)Math.Round(b.Centroid.X), (int)Math.Round(b.Centroid.Y)), FontFace.HersheyPlain, 1.0, new MCvScalar(255.0, 255.0, 255.0));
-                        CvInvoke.PutText(frame,"V: " + Math.Round(speed[(int)b.Id], 0).ToString(), new System.Drawing.Point((int)Math.Round(b.Centroid.X), (int)Math.Round(b.Centroid.Y)+15), FontFace.HersheyPlain, 1.0, new MCvScalar(122.0, 122.0, 255.0));
+                        CvInvoke.PutText(frame,"V: " + Math.Round(speed[i], 0).ToString(), new System.Drawing.Point((int)Math.Round(b.Centroid.X), (int)Math.Round(b.Centroid.Y)+15), FontFace.HersheyPlain, 1.0, new MCvScalar(122.0, 122.0, 255.0));
                     }
                     // Keeps the Id of the last track enumerated; LastId then holds that value for
                     // the next frame's new-track test, which relies on tracks being enumerated in
