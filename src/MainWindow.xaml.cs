@@ -174,10 +174,22 @@ namespace SpeedEstim
             {
 
                 templatepath = templateFile.InitialDirectory + templateFile.FileName;
-                // int.Parse throws on non-numeric text, and a zero time divides by zero in the
-                // speed formula.
-                SetDistance=int.Parse(dstanceTextbox.Text);
-                SetTime = int.Parse(TimeTextbox.Text);
+                // Non-numeric text, or a negative time that no interval can take, shows the error
+                // label and stops playback; a zero time divides by zero in the speed formula.
+                try
+                {
+                    SetDistance=int.Parse(dstanceTextbox.Text);
+                    SetTime = int.Parse(TimeTextbox.Text);
+                    // SetTime doubles as the tick interval in milliseconds, so the time used in the
+                    // speed formula matches the assumed time between frames.
+                    timer.Interval = TimeSpan.FromMilliseconds(SetTime);
+                }
+                catch
+                {
+                    Label11.Content = "Error :Change the camera index,Time or distance";
+                    timer.Stop();
+                    return;
+                }
 
                 timer.Stop();
 
@@ -190,9 +202,6 @@ namespace SpeedEstim
                 catch
                 { }
 
-                // SetTime doubles as the tick interval in milliseconds, so the time used in the
-                // speed formula matches the assumed time between frames.
-                timer.Interval = TimeSpan.FromMilliseconds(SetTime);
                 // Removing before adding keeps exactly one handler attached however many times a
                 // source is opened.
                 timer.Tick -= new EventHandler(timer_Tick);
@@ -206,8 +215,20 @@ namespace SpeedEstim
 
         private void StartCameraBTN_Click(object sender, RoutedEventArgs e)
         {
-            SetDistance=int.Parse(dstanceTextbox.Text);
-            SetTime = int.Parse(TimeTextbox.Text);
+            int camIndex;
+            try
+            {
+                SetDistance=int.Parse(dstanceTextbox.Text);
+                SetTime = int.Parse(TimeTextbox.Text);
+                camIndex = Int32.Parse(CamIndexTextbox.Text);
+                timer.Interval = TimeSpan.FromMilliseconds(SetTime);
+            }
+            catch
+            {
+                Label11.Content = "Error :Change the camera index,Time or distance";
+                timer.Stop();
+                return;
+            }
 
             timer.Stop();
 
@@ -220,11 +241,10 @@ namespace SpeedEstim
             { }
 
             
-            timer.Interval = TimeSpan.FromMilliseconds(SetTime);
             timer.Tick -= new EventHandler(timer_Tick);
             timer.Tick += new EventHandler(timer_Tick);
 
-            _cameraCapture = new VideoCapture(Int32.Parse(CamIndexTextbox.Text));
+            _cameraCapture = new VideoCapture(camIndex);
             timer.Start();
         }
 
