@@ -63,7 +63,7 @@ namespace SpeedEstim
             try
             {
                 label1.Content = "Blobs with Area Less than " + (int)trackbar1.Value + " are filtered";
-                Label11.Content = "";
+                ErrorLabel.Content = "";
 
                 // Every frame is resized to 320x240, so pixel distances and the /240 in the speed
                 // formula refer to this size whatever the source resolution.
@@ -141,7 +141,7 @@ namespace SpeedEstim
             {
                 // Any exception in a tick, including a bad input or the end of a video file where
                 // QueryFrame yields null, stops playback here.
-                Label11.Content = "Error :Change the camera index,Time or distance";
+                ErrorLabel.Content = "Error :Change the camera index,Time or distance";
                 timer.Stop();
                 _cameraCapture.Dispose();
             }
@@ -186,7 +186,7 @@ namespace SpeedEstim
                 }
                 catch
                 {
-                    Label11.Content = "Error :Change the camera index,Time or distance";
+                    ErrorLabel.Content = "Error :Change the camera index,Time or distance";
                     timer.Stop();
                     return;
                 }
@@ -225,7 +225,7 @@ namespace SpeedEstim
             }
             catch
             {
-                Label11.Content = "Error :Change the camera index,Time or distance";
+                ErrorLabel.Content = "Error :Change the camera index,Time or distance";
                 timer.Stop();
                 return;
             }
