@@ -37,7 +37,7 @@ namespace SpeedEstim
 /// <summary>
 /// Initialize variables; needed to get velocity from pixels
 /// </summary>
-        string templatepath;
+        string videoPath;
         int SetDistance = 1;
         int SetTime = 1;
         int[] x = new int[100];
@@ -168,12 +168,12 @@ namespace SpeedEstim
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog templateFile = new OpenFileDialog();
+            OpenFileDialog videoFile = new OpenFileDialog();
 
-            if (templateFile.ShowDialog(this) == true)
+            if (videoFile.ShowDialog(this) == true)
             {
 
-                templatepath = templateFile.InitialDirectory + templateFile.FileName;
+                videoPath = videoFile.InitialDirectory + videoFile.FileName;
                 // Non-numeric text, or a negative time that no interval can take, shows the error
                 // label and stops playback; a zero time divides by zero in the speed formula.
                 try
@@ -207,7 +207,7 @@ namespace SpeedEstim
                 timer.Tick -= new EventHandler(timer_Tick);
                 timer.Tick += new EventHandler(timer_Tick);
 
-                _cameraCapture = new VideoCapture(templatepath);
+                _cameraCapture = new VideoCapture(videoPath);
                 timer.Start();
             }
 
