@@ -45,9 +45,9 @@ namespace SpeedEstim
         int[] xLast = new int[100];
         int[] yLast = new int[100];
         double[] speed = new double[100];
-        double[] Distancess = new double[100];
+        double[] Distances = new double[100];
         int LastId = 0;
-        int lassttemp;
+        int lastTemp;
 
         public MainWindow()
         {
@@ -72,12 +72,12 @@ namespace SpeedEstim
                 Mat smooth = new Mat();
                 CvInvoke.GaussianBlur(frame, smooth, new System.Drawing.Size(3, 3), 1);
 
-                Mat forgroundMask = new Mat();
-                _fgDetector.Apply(smooth, forgroundMask, -1);
+                Mat foregroundMask = new Mat();
+                _fgDetector.Apply(smooth, foregroundMask, -1);
 
 
                 CvBlobs blobs = new CvBlobs();
-                _blobDetector.Detect(forgroundMask.ToImage<Gray, byte>(), blobs);
+                _blobDetector.Detect(foregroundMask.ToImage<Gray, byte>(), blobs);
                 // Blobs smaller than the slider value (0 to 1000, default 100) are dropped before
                 // tracking.
                 blobs.FilterByArea((int)trackbar1.Value, int.MaxValue);
@@ -109,11 +109,11 @@ namespace SpeedEstim
                         yLast[i] = y[i];
                     }
 
-                    Distancess[i] = Math.Sqrt((Math.Pow(x[i] - xLast[i], 2)) + (Math.Pow(y[i] - yLast[i], 2)));
+                    Distances[i] = Math.Sqrt((Math.Pow(x[i] - xLast[i], 2)) + (Math.Pow(y[i] - yLast[i], 2)));
                     // Worked example: SetDistance 10 and SetTime 100 with a 24 px step give
                     // 3.6*(1000*(10*24/240))/100 = 36 km/h. Pixels are divided by 240, the frame
                     // height, so a move of 240 px counts as SetDistance units.
-                    speed[i] = 3.60 * ((1000.00*((SetDistance)*Distancess[i]/240.00)) / SetTime);
+                    speed[i] = 3.60 * ((1000.00*((SetDistance)*Distances[i]/240.00)) / SetTime);
 
                     xLast[i] = x[i];
                     yLast[i] = y[i];
@@ -131,10 +131,10 @@ namespace SpeedEstim
                     // Keeps the Id of the last track enumerated; LastId then holds that value for
                     // the next frame's new-track test, which relies on tracks being enumerated in
                     // rising Id order.
-                    lassttemp = (int)b.Id;
+                    lastTemp = (int)b.Id;
                 }
 
-                LastId = lassttemp;
+                LastId = lastTemp;
                 pictureBox1.Source = ToBitmapSource(frame);
             }
             catch
@@ -178,7 +178,7 @@ namespace SpeedEstim
                 // label and stops playback; a zero time divides by zero in the speed formula.
                 try
                 {
-                    SetDistance=int.Parse(dstanceTextbox.Text);
+                    SetDistance=int.Parse(distanceTextbox.Text);
                     SetTime = int.Parse(TimeTextbox.Text);
                     // SetTime doubles as the tick interval in milliseconds, so the time used in the
                     // speed formula matches the assumed time between frames.
@@ -218,7 +218,7 @@ namespace SpeedEstim
             int camIndex;
             try
             {
-                SetDistance=int.Parse(dstanceTextbox.Text);
+                SetDistance=int.Parse(distanceTextbox.Text);
                 SetTime = int.Parse(TimeTextbox.Text);
                 camIndex = Int32.Parse(CamIndexTextbox.Text);
                 timer.Interval = TimeSpan.FromMilliseconds(SetTime);
