@@ -62,7 +62,7 @@ namespace SpeedEstim
         {
             try
             {
-                label1.Content = "Blobs with Area Less than " + (int)trackbar1.Value + " are filtered";
+                label1.Content = "Blobs with Area Less than " + (int)AreaSlider.Value + " are filtered";
                 ErrorLabel.Content = "";
 
                 // Every frame is resized to 320x240, so pixel distances and the /240 in the speed
@@ -80,7 +80,7 @@ namespace SpeedEstim
                 _blobDetector.Detect(foregroundMask.ToImage<Gray, byte>(), blobs);
                 // Blobs smaller than the slider value (0 to 1000, default 100) are dropped before
                 // tracking.
-                blobs.FilterByArea((int)trackbar1.Value, int.MaxValue);
+                blobs.FilterByArea((int)AreaSlider.Value, int.MaxValue);
 
                 float scale = (frame.Width + frame.Height) / 2.0f;
                 _tracker.Update(blobs, 0.01 * scale, 5, 5);
@@ -135,7 +135,7 @@ namespace SpeedEstim
                 }
 
                 LastId = lastTemp;
-                pictureBox1.Source = ToBitmapSource(frame);
+                FrameImage.Source = ToBitmapSource(frame);
             }
             catch
             {
