@@ -62,7 +62,7 @@ namespace SpeedEstim
         {
             try
             {
-                label1.Content = "Blobs with Area Less than " + (int)AreaSlider.Value + " are filtered";
+                AreaLabel.Content = "Blobs with Area Less than " + (int)AreaSlider.Value + " are filtered";
                 ErrorLabel.Content = "";
 
                 // Every frame is resized to 320x240, so pixel distances and the /240 in the speed
@@ -88,8 +88,8 @@ namespace SpeedEstim
                 // Speed from the centroid displacement between frames:
                 // distance = centroid - last centroid (in pixels of the 320x240 frame),
                 // scaled by the set distance and divided by the set time
-                textbox.Clear();
-                textbox.Text = "Car ID \t Speed" + Environment.NewLine;
+                SpeedTextbox.Clear();
+                SpeedTextbox.Text = "Car ID \t Speed" + Environment.NewLine;
 
                 foreach (var pair in _tracker)
                 {
@@ -118,7 +118,7 @@ namespace SpeedEstim
                     xLast[i] = x[i];
                     yLast[i] = y[i];
 
-                    textbox.Text += "Car " + b.Id + "\t" + Math.Round(speed[i],0) + " Km/h" + Environment.NewLine;
+                    SpeedTextbox.Text += "Car " + b.Id + "\t" + Math.Round(speed[i],0) + " Km/h" + Environment.NewLine;
 
                     if (RectangleCheckBox.IsChecked == true)
                         CvInvoke.Rectangle(frame, b.BoundingBox, new MCvScalar(255.0, 255.0, 255.0), 2, LineType.EightConnected);
